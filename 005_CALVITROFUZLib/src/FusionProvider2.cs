@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using CALVITRO.FIC.Lib;
-using CALVITRO.FTransform.Lib;
-using CALVITRO.LTransform.Lib;
 
 namespace CALVITRO.FUZLib
 {
@@ -225,10 +223,9 @@ namespace CALVITRO.FUZLib
                 // files are expected to share its size.
                 Image image = Image.FromFile(fileName);
 
-                // R, G and B are passed by ref and then added to the lists. Each image must
-                // therefore yield arrays that are not shared with the ones already stored, or
-                // earlier entries would change.
-                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                // R, G and B are passed with out, so each image yields new arrays, and the ones
+                // already added to the lists stay as they were.
+                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);
@@ -299,7 +296,7 @@ namespace CALVITRO.FUZLib
 
                 Image image = Image.FromFile(fileName);
 
-                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);
@@ -363,7 +360,7 @@ namespace CALVITRO.FUZLib
 
                 Image image = Image.FromFile(fileName);
 
-                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);
@@ -542,9 +539,9 @@ namespace CALVITRO.FUZLib
                 // For New_YUV the three arrays hold Y, Cb and Cr in the R, G and B variables. The
                 // progress texts pair G with Cr and B with Cb.
                 if (settings.Type == Settings.eType.New_RGB) 
-                    ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                    ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 else if (settings.Type == Settings.eType.New_YUV)
-                    ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, ref R, ref G, ref B);
+                    ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, out R, out G, out B);
                 else throw new NotSupportedException();
                 redSource.Add(R);
                 greenSource.Add(G);
@@ -614,9 +611,9 @@ namespace CALVITRO.FUZLib
                 Image image = Image.FromFile(fileName);
 
                 if (settings.Type == Settings.eType.New_RGB_NET) 
-                    ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                    ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 else if (settings.Type == Settings.eType.New_YUV_NET)
-                    ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, ref R, ref G, ref B);
+                    ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, out R, out G, out B);
                 else throw new NotSupportedException();
                 redSource.Add(R);
                 greenSource.Add(G);
@@ -688,9 +685,9 @@ namespace CALVITRO.FUZLib
                 Image image = Image.FromFile(fileName);
 
                 if (settings.Type == Settings.eType.RGB)
-                    ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                    ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 else if (settings.Type == Settings.eType.YUV)
-                    ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, ref R, ref G, ref B);
+                    ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, out R, out G, out B);
                 else throw new NotSupportedException();
                 redSource.Add(R);
                 greenSource.Add(G);
@@ -761,7 +758,7 @@ namespace CALVITRO.FUZLib
 
                 Image image = Image.FromFile(fileName);
 
-                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, ref R, ref G, ref B);
+                ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);

@@ -235,10 +235,10 @@ namespace CALVITRO.FUZLib
             double[] mergedData = new double[dataLength];
             iterationImageData = new double[dataLength];
 
-            // The last list entry is left out of the inverse step. When IncludeFinalResiduals is
-            // set, that entry holds residual pixels, which are added directly below without a
-            // transform.
-            for (int componentIteration = 0; componentIteration < iterationsCount - 1; componentIteration++) // - 1 : last component is maybe final_error and that will be handled later
+            // When IncludeFinalResiduals is set, the last list entry holds residual pixels, which
+            // are left out of the inverse step and added directly below without a transform.
+            int transformedCount = settings.IncludeFinalResiduals ? iterationsCount - 1 : iterationsCount;
+            for (int componentIteration = 0; componentIteration < transformedCount; componentIteration++)
             {
                 isToCancel = Inform("Restoring final image from iteration: " + componentIteration.ToString()
                      + "                        ((memory used: " + (Environment.WorkingSet / 1024).ToString("n") + " MB))");
@@ -683,7 +683,7 @@ namespace CALVITRO.FUZLib
 
             if (settings.Verbose)
                 Log("FTransform.FuzzyTransformProvider.Direct2DFuzzyTransformationByNOC", image, height, width, numberOfComponentsPerDimension);
-            components = FTransform.FuzzyTransformProvider.Direct2DFuzzyTransformationByNOC(image, height, numberOfComponentsPerDimension); // T
+            components = FTransform.FuzzyTransformProvider.Direct2DFuzzyTransformationByNOC(image, width, numberOfComponentsPerDimension); // T
             Console.WriteLine(components.Length);
             if (settings.Verbose)
                 Log(" --> ", components);

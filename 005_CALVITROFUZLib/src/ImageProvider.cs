@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using CALVITRO.FIC.COM;
 
 
 namespace CALVITRO.FUZLib

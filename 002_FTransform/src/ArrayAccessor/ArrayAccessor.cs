@@ -215,9 +215,10 @@ namespace FTransform.ArrayAccessor
 
         public SingleArrayAccessor(int rowLength, int columnLength)
         {
-            // Allocates rowLength*columnLength zeros, and the first argument becomes the stride.
+            // Allocates rowLength*columnLength zeros. A row holds columnLength values, so
+            // columnLength is the stride.
             this.array = new double[rowLength * columnLength];
-            this.rowLength = rowLength;
+            this.rowLength = columnLength;
         }
 
         public override double this[int x, int y]

@@ -32,9 +32,8 @@ namespace CALVITRO.FIC.Lib.Basic.ArrayOps
         }
 
         /// <summary>
-        /// Writes four bytes, most significant first, at startIndex without advancing it, even
-        /// though startIndex is passed by ref. Values above INT4_MAX throw OverflowException before
-        /// anything is written.
+        /// Writes four bytes, most significant first, at startIndex and advances it by four.
+        /// Values above INT4_MAX throw OverflowException before anything is written.
         /// </summary>
         public static void IntTo4ByteArray(ref Byte[] block, ref int startIndex, long value)
         {
@@ -51,6 +50,7 @@ namespace CALVITRO.FIC.Lib.Basic.ArrayOps
             // The remainder step is skipped for the last byte, because modulo 0x100 already gives
             // the low byte.
             block[startIndex + 3] = (byte)(value % 0x100);
+            startIndex = startIndex + 4;
         }
 
 

@@ -119,13 +119,13 @@ namespace CALVITRO.FIC.Lib.Basic.ArrayOps
 
             int positionIndex = 0;
 
-            // The 2-byte count is written even when includeLengthInfo is false, but size has no
-            // room reserved for it in that case.
-            ArrConverter.IntTo2ByteArray(ref result, ref positionIndex, arrayList.Length);
-            //length of arrays
+            //count and length of arrays
             if (includeLengthInfo)
+            {
+                ArrConverter.IntTo2ByteArray(ref result, ref positionIndex, arrayList.Length);
                 foreach (Array a in arrayList)
                     ArrConverter.IntTo3ByteArray(ref result, ref positionIndex, a.Length);
+            }
 
             foreach (Array a in arrayList)
             {

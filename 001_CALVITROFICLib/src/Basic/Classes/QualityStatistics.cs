@@ -154,7 +154,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
             }
 
             avrgErr /= arrSrc.Length;
-            avrgTrim /= arrSrc.Length;
+            avrgTrim /= arrSrc.Length - 2;
 
             AverageError = avrgErr;
             AverageErrorTrimmed = avrgTrim;

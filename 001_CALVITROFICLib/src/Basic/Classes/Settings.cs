@@ -40,6 +40,8 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
         /// <param name="cloneToSettings"></param>
         public void CloneTo(Settings cloneToSettings)
         {
+            int startIndex = 0;
+            cloneToSettings.Restore(Store().ToArray(), ref startIndex);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace CALVITRO.FUZClient
             set
             {
                 this.allowEmpty = value;
-                if (!this.allowEmpty && this.SelectedIndex == 0 && this.enumType != null) { this.SelectedIndex = 0; }
+                if (!this.allowEmpty && this.SelectedIndex == -1 && this.enumType != null) { this.SelectedIndex = 0; }
             }
         }
 
@@ -141,7 +141,7 @@ namespace CALVITRO.FUZClient
 
         public object Value
         {
-            get { return base.SelectedValue; }
+            get { return base.SelectedItem; }
             set 
             { 
                 // Null clears the selection and is accepted even when no type is set.
@@ -154,7 +154,7 @@ namespace CALVITRO.FUZClient
                 if (!Enum.IsDefined(this.enumType, value)) 
                 { throw new Exception("Value " + value.ToString() + " is not valid for enumeration " + this.enumType.ToString()); }
 
-                base.SelectedValue = value;
+                base.SelectedItem = value;
             }
         }
 

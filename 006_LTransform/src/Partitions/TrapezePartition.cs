@@ -1,0 +1,73 @@
+namespace LTransform.Partitions
+{
+    /// <summary>
+    /// A trapezoid placed at IntervalStart: a rising edge, a core of weight 1 and a falling edge.
+    /// </summary>
+    public class TrapezePartition : Partition
+    {
+        private double risingLength;
+        private double coreLength;
+        private double fallingLength;
+
+        public TrapezePartition()
+        {
+        }
+
+        private TrapezePartition(double intervalStart, double risingLength, double coreLength, double fallingLength)
+        {
+            this.IntervalStart = intervalStart;
+            this.risingLength = risingLength;
+            this.coreLength = coreLength;
+            this.fallingLength = fallingLength;
+        }
+
+        public override double TotalLength
+        {
+            get
+            {
+                return this.risingLength + this.coreLength + this.fallingLength;
+            }
+        }
+
+        public override double GetWeight(double value)
+        {
+            var position = value - this.IntervalStart;
+
+            if (position < 0 || position > this.TotalLength)
+                return 0;
+
+            if (position < this.risingLength)
+                return position / this.risingLength;
+
+            if (position <= this.risingLength + this.coreLength)
+                return 1;
+
+            return (this.TotalLength - position) / this.fallingLength;
+        }
+
+        /// <summary>
+        /// Splits minimum..maximum into expectedPartitionsCount cores and the edges between them,
+        /// all of one width, so that neighbours share an edge and the weights sum to 1.
+        /// </summary>
+        public override Partition[] DeriveForInterval(double minimum, double maximum, int expectedPartitionsCount)
+        {
+            var ret = new Partition[expectedPartitionsCount];
+            var width = (maximum - minimum) / (2 * expectedPartitionsCount - 1);
+
+            for (int i = 0; i < expectedPartitionsCount; i++)
+            {
+                var rising = i == 0 ? 0 : width;
+                var falling = i == expectedPartitionsCount - 1 ? 0 : width;
+                var coreStart = minimum + 2 * i * (maximum - minimum) / (2 * expectedPartitionsCount - 1);
+
+                // The last core runs to maximum, so that rounding leaves no point of the interval
+                // outside every partition.
+                var core = i == expectedPartitionsCount - 1 ? maximum - coreStart : width;
+
+                ret[i] = new TrapezePartition(coreStart - rising, rising, core, falling);
+            }
+
+            return ret;
+        }
+    }
+}
