@@ -12,7 +12,7 @@ namespace CALVITRO.Tests
         /// <summary>
         /// Settings of one number, as an implementation would define them.
         /// </summary>
-        private class NumberSettings : CALVITRO.FIC.Lib.Basic.Classes.Settings
+        private class NumberSettings : Settings
         {
             public int Number;
 

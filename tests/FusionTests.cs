@@ -43,7 +43,7 @@ namespace CALVITRO.Tests
             List<string> files = TestImages.CreatePair(32, 24);
             MeasureOfDegradation[][] measures;
 
-            Image result = FusionProvider2.DoFusion(new List<string>(files), new Settings(), out measures);
+            Image result = FusionProvider2.DoFusion(files, new Settings(), out measures);
 
             double fusedError = TestImages.ErrorAgainstScene(result);
             Assert.True(fusedError < TestImages.ErrorAgainstScene(Image.FromFile(files[0])), "fused error " + fusedError);
