@@ -100,15 +100,24 @@ namespace CALVITRO.Tests
             Assert.False(FusionProvider2.IsRunning);
         }
 
-        [Fact]
-        public void DoFusion_Cancelled_GivesNoImage()
+        [Theory]
+        [InlineData(Settings.eType.RGB)]
+        [InlineData(Settings.eType.Grayscale)]
+        [InlineData(Settings.eType.New_Grayscale)]
+        [InlineData(Settings.eType.New_Grayscale_NET)]
+        public void DoFusion_Cancelled_GivesNoImage(Settings.eType type)
         {
-            FusionProvider2.InfoEventDelegate cancel = delegate(string info, ref bool isToCancel) { isToCancel = info.StartsWith("Fusion for"); };
+            // Answers cancel from the 9th message on, as FUZClient does once Cancel is clicked;
+            // for the grayscale types that message comes from inside the internal fusion.
+            int messages = 0;
+            FusionProvider2.InfoEventDelegate cancel = delegate(string info, ref bool isToCancel) { isToCancel = ++messages >= 9; };
             FusionProvider2.InfoEvent += cancel;
             try
             {
+                Settings settings = new Settings();
+                settings.Type = type;
                 MeasureOfDegradation[][] measures;
-                Assert.Null(FusionProvider2.DoFusion(TestImages.CreatePair(8, 8), new Settings(), out measures));
+                Assert.Null(FusionProvider2.DoFusion(TestImages.CreatePair(8, 8), settings, out measures));
             }
             finally
             {

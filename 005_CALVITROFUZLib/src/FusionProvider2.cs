@@ -407,8 +407,8 @@ namespace CALVITRO.FUZLib
             int width = 0;
             int height = 0;
             List<double[]> source = new List<double[]>();
-            // Cancellation is checked only while loading. After the loop, fusion runs to the end
-            // unless the internal code stops it through its own event.
+            // Cancellation is checked while loading and once more after the internal fusion, which
+            // stops through its own event and then returns its unfinished result.
             foreach (string fileName in fileNames)
             {
                 isToCancel = Inform("Loading image " + fileName);
@@ -429,6 +429,7 @@ namespace CALVITRO.FUZLib
 
             MeasureOfDegradation[] localMeasures;
             double[] sum = FusionProviderInternal.DoFusionOverSourceNew(source, width, height, settings, out localMeasures);
+            if (isToCancel) return null;
             measuresOfDegradation[0] = localMeasures;
 
             resultImage = ImageToArrayProcessor.GetImageFromDoubleArrayGrayscaledImage(sum, width, height);
@@ -464,6 +465,7 @@ namespace CALVITRO.FUZLib
 
             MeasureOfDegradation[] localMeasures;
             double[] sum = FusionProviderInternal.DoFusionOverSourceNewNET(source, width, height, settings, out localMeasures);
+            if (isToCancel) return null;
             measuresOfDegradation[0] = localMeasures;
 
             resultImage = ImageToArrayProcessor.GetImageFromDoubleArrayGrayscaledImage(sum, width, height);
@@ -499,6 +501,7 @@ namespace CALVITRO.FUZLib
 
             MeasureOfDegradation[] localMeasures;
             double[] sum = FusionProviderInternal.DoFusionOverSource(source, width, height, settings, out localMeasures);
+            if (isToCancel) return null;
             measuresOfDegradation[0] = localMeasures;
             
             resultImage = ImageToArrayProcessor.GetImageFromDoubleArrayGrayscaledImage(sum, width, height);

@@ -3,7 +3,8 @@ namespace LTransform
     /// <summary>
     /// Triangular partition functions of one width, with nodes Core apart. An inner function
     /// rises from its start to 1 at start + Core and falls to 0 at start + 2 * Core; the derived
-    /// border functions keep only the falling (left) or the rising (right) half.
+    /// left border keeps only the falling half, the right border the rising half and then weight 1
+    /// for one more Core, so that rounding in its start cannot leave the interval's end outside it.
     /// </summary>
     public class Partitioner
     {
@@ -26,7 +27,7 @@ namespace LTransform
         {
             get
             {
-                return (this.rising ? this.Core : 0) + (this.falling ? this.Core : 0);
+                return (this.rising ? this.Core : 0) + this.Core;
             }
         }
 
@@ -50,6 +51,9 @@ namespace LTransform
 
             if (this.rising && position <= this.Core)
                 return position / this.Core;
+
+            if (!this.falling)
+                return 1;
 
             return (this.TotalLength - position) / this.Core;
         }

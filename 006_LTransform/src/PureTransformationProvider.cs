@@ -132,8 +132,9 @@ namespace LTransform
         }
 
         /// <summary>
-        /// The image is read column by column (x outer, y inner), and width = Length / height drops
-        /// any remainder. Results are flattened with x partitions as rows.
+        /// The image is read row by row (y outer, x inner), as ImageToArrayProcessor lays it out,
+        /// and width = Length / height drops any remainder. Results are flattened with x
+        /// partitions as rows.
         /// </summary>
         public static double[] ForwardLower2D(double[] image, int height, int numberOfComponentsPerDimension)
         {
@@ -148,9 +149,9 @@ namespace LTransform
             var yPartitions = new TrapezePartition().DeriveForInterval(0, height - 1, numberOfComponentsPerDimension);
 
             var index = 0;
-            for (int i = 0; i < width; i++)
+            for (int j = 0; j < height; j++)
             {
-                for (int j = 0; j < height; j++)
+                for (int i = 0; i < width; i++)
                 {
                     var point = new Point3D(i, j, image[index++]); 
                     l.Add(point);
@@ -165,7 +166,7 @@ namespace LTransform
         }
 
         /// <summary>
-        /// The points are generated in the same x-outer order as ForwardLower2D, so each output
+        /// The points are generated in the same y-outer order as ForwardLower2D, so each output
         /// index matches its input pixel.
         /// </summary>
         public static double[] InverseLower2D(double[] components, int numberOfComponentsPerDimension, int height, int width)
@@ -178,9 +179,9 @@ namespace LTransform
             var yPartitions = new TrapezePartition().DeriveForInterval(0, height - 1, numberOfComponentsPerDimension);
 
             var points = new List<Point2D>();
-            for (int i = 0; i < width; i++)
+            for (int j = 0; j < height; j++)
             {
-                for (int j = 0; j < height; j++)
+                for (int i = 0; i < width; i++)
                 {
                     points.Add(new Point2D(i, j));
                 }

@@ -29,20 +29,24 @@ namespace LTransform.Partitions
             }
         }
 
+        /// <summary>
+        /// The edges are measured from IntervalStart and IntervalEnd, the borders that IsPointIn
+        /// tests, so every point inside gets its weight even where rounding moves a border.
+        /// </summary>
         public override double GetWeight(double value)
         {
-            var position = value - this.IntervalStart;
-
-            if (position < 0 || position > this.TotalLength)
+            if (!this.IsPointIn(value))
                 return 0;
 
+            var position = value - this.IntervalStart;
             if (position < this.risingLength)
                 return position / this.risingLength;
 
-            if (position <= this.risingLength + this.coreLength)
+            var remaining = this.IntervalEnd - value;
+            if (remaining >= this.fallingLength)
                 return 1;
 
-            return (this.TotalLength - position) / this.fallingLength;
+            return remaining / this.fallingLength;
         }
 
         /// <summary>
@@ -60,8 +64,7 @@ namespace LTransform.Partitions
                 var falling = i == expectedPartitionsCount - 1 ? 0 : width;
                 var coreStart = minimum + 2 * i * (maximum - minimum) / (2 * expectedPartitionsCount - 1);
 
-                // The last core runs to maximum, so that rounding leaves no point of the interval
-                // outside every partition.
+                // The last core runs to maximum.
                 var core = i == expectedPartitionsCount - 1 ? maximum - coreStart : width;
 
                 ret[i] = new TrapezePartition(coreStart - rising, rising, core, falling);
