@@ -57,24 +57,45 @@ namespace CALVITRO.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, plain);
         }
 
-        [Fact]
-        public void QualityStatistics_TrimmedValuesLeaveOutTheFirstAndLastValue()
+        /// <summary>
+        /// Statistics with one float value.
+        /// </summary>
+        private class RatioStatistics : Statistics
         {
-            Bitmap source = new Bitmap(2, 1);
-            source.SetPixel(0, 0, Color.FromArgb(0, 0, 0));
-            source.SetPixel(1, 0, Color.FromArgb(0, 0, 0));
-            Bitmap restored = new Bitmap(2, 1);
-            // Planar R, R, G, G, B, B: the errors are 30, 6, 6, 6, 6, 6.
-            restored.SetPixel(0, 0, Color.FromArgb(30, 6, 6));
-            restored.SetPixel(1, 0, Color.FromArgb(6, 6, 6));
+            public RatioStatistics() : base("test") { }
+
+            public float Ratio
+            {
+                get { return 0.5f; }
+            }
+        }
+
+        [Fact]
+        public void QualityStatistics_TrimmedValuesLeaveOutTheBorderPixels()
+        {
+            // 4x3: only pixels (1, 1) and (2, 1) lie inside the border.
+            Bitmap source = new Bitmap(4, 3);
+            Bitmap restored = new Bitmap(4, 3);
+            for (int x = 0; x < 4; x++)
+                for (int y = 0; y < 3; y++)
+                {
+                    source.SetPixel(x, y, Color.FromArgb(0, 0, 0));
+                    restored.SetPixel(x, y, y == 1 && x > 0 && x < 3 ? Color.FromArgb(6, 6, 6) : Color.FromArgb(30, 30, 30));
+                }
 
             QualityStatistics statistics = new QualityStatistics("test", source, restored);
 
-            Assert.Equal(10, statistics.AverageError, 9);
+            Assert.Equal(26, statistics.AverageError, 9);
             Assert.Equal(6, statistics.AverageErrorTrimmed, 9);
             Assert.Equal(6, statistics.RMSETrimmed, 9);
             Assert.Equal(30, statistics.MaxError, 9);
             Assert.Equal(6, statistics.MaxErrorTrimmed, 9);
+        }
+
+        [Fact]
+        public void Statistics_ToInfoString_PrintsFloatValues()
+        {
+            Assert.Contains("Ratio: " + 0.5.ToString("N7"), new RatioStatistics().ToInfoString());
         }
 
         [Fact]

@@ -126,6 +126,27 @@ namespace CALVITRO.Tests
         }
 
         [Fact]
+        public void DoFusion_CancelledAtTheVerboseLogMessage_GivesNoImage()
+        {
+            // From the first message of the verbose log on, as FUZClient answers once Cancel is clicked.
+            bool cancelled = false;
+            FusionProvider2.InfoEventDelegate cancel = delegate(string info, ref bool isToCancel) { isToCancel = cancelled = cancelled || info.Contains("(log into"); };
+            FusionProvider2.InfoEvent += cancel;
+            try
+            {
+                Settings settings = new Settings();
+                settings.Type = Settings.eType.New_Grayscale_NET;
+                settings.Verbose = true;
+                MeasureOfDegradation[][] measures;
+                Assert.Null(FusionProvider2.DoFusion(TestImages.CreatePair(8, 8), settings, out measures));
+            }
+            finally
+            {
+                FusionProvider2.InfoEvent -= cancel;
+            }
+        }
+
+        [Fact]
         public void Settings_Setters_RejectValuesOutOfRange()
         {
             Settings settings = new Settings();

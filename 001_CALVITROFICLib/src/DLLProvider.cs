@@ -116,7 +116,7 @@ namespace CALVITRO.FIC.Lib
             // Only the lower bound of 2 is enforced here. The upper bound of 11 given in the
             // summary is not checked in this method.
             if (numberOfComponentsPerDimension < 2)
-                throw new ArgumentException("numberOfComponentsPerDimension", "Number of components per dimension must be >= 2!");
+                throw new ArgumentException("Number of components per dimension must be >= 2!", "numberOfComponentsPerDimension");
 
             double[] ret = CALVITRO.FTransformDLLProxy.FTransformDouble.DirectFuzzyTransformation2DByNumberOfComponents(dataArray, rows, columns, numberOfComponentsPerDimension);
             return ret;
@@ -214,7 +214,7 @@ namespace CALVITRO.FIC.Lib
             double tmp = Math.Sqrt(componentsArray.Length);
 
             if (Math.Ceiling(tmp) != tmp)
-                throw new ArgumentException("componentArray", "Component array size must be a square power.");
+                throw new ArgumentException("Component array size must be a square power.", "componentArray");
 
             // The output length passed to the proxy is rows * columns. For example 64 rows by 48
             // columns gives 3072 values.

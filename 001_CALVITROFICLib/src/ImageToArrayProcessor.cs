@@ -36,6 +36,7 @@ namespace CALVITRO.FIC.Lib
                     byteArray[byteArrayIndex++] = pixelColor.R;
                 }
             }
+            sourceBitmap.Dispose();
             return byteArray;
         }
 
@@ -60,6 +61,7 @@ namespace CALVITRO.FIC.Lib
                     byteArray[byteArrayIndex++] = pixelColor.R;
                 }
             }
+            sourceBitmap.Dispose();
             return byteArray;
         }
 
@@ -148,6 +150,7 @@ namespace CALVITRO.FIC.Lib
                     byteArrayIndex++;
                 }
             }
+            sourceBitmap.Dispose();
             return byteArray;
         }
 
@@ -179,6 +182,7 @@ namespace CALVITRO.FIC.Lib
                     byteArrayIndex++;
                 }
             }
+            sourceBitmap.Dispose();
             return byteArray;
         }
 
@@ -282,6 +286,7 @@ namespace CALVITRO.FIC.Lib
                     byteArrayIndex++;
                 }
             }
+            sourceBitmap.Dispose();
         }
 
 
@@ -383,6 +388,7 @@ namespace CALVITRO.FIC.Lib
                     byteArrayIndex++;
                 }
             }
+            sourceBitmap.Dispose();
 
         }
 

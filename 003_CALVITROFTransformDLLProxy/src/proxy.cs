@@ -121,8 +121,8 @@ namespace CALVITRO.FTransformDLLProxy
 			if (numberOfComponentsPerDimension < 1)
 			{
 				throw new ArgumentException(
-					"numberOfComponentsPerDimension", 
-					"Number of components per dimension must be >= 1!");
+					"Number of components per dimension must be >= 1!", 
+					"numberOfComponentsPerDimension");
 			}
 			
 			// avarage transformation
@@ -242,7 +242,7 @@ namespace CALVITRO.FTransformDLLProxy
 				// dimension and 4 parts.
 				if (Math.Ceiling(componentArraySizeRoot) != componentArraySizeRoot)
 				{
-					throw new ArgumentException("componentArray", "Component array size must be a square power.");
+					throw new ArgumentException("Component array size must be a square power.", "componentArray");
 				}
 				int numberOfComponentsPerDimention = (int)componentArraySizeRoot;
 									
@@ -413,8 +413,8 @@ namespace CALVITRO.FTransformDLLProxy
 			if (numberOfComponentsPerDimension < 2)
 			{
 				throw new ArgumentException(
-					"numberOfComponentsPerDimension", 
-					"Number of components per dimension must be >= 2!");
+					"Number of components per dimension must be >= 2!", 
+					"numberOfComponentsPerDimension");
 			}
 			
 			componentsArray = new double[componentsArraySize];
@@ -523,7 +523,7 @@ namespace CALVITRO.FTransformDLLProxy
 			
 			if (Math.Ceiling(componentArraySizeRoot) != componentArraySizeRoot)
 			{
-				throw new ArgumentException("componentArray", "Component array size must be a square power.");
+				throw new ArgumentException("Component array size must be a square power.", "componentArray");
 			}
 			int numberOfComponentsPerDimention = (int)componentArraySizeRoot;
 			double[] doubleComponentArray = ByteArrayToDoubleArray(componentsArray);

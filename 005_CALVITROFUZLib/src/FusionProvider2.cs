@@ -237,6 +237,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             // The shared R/Y, G/Cr and B/Cb progress texts are used here for plain RGB planes.
@@ -306,6 +307,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             isToCancel = Inform("Fusion for R/Y component...");
@@ -370,6 +372,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             isToCancel = Inform("Fusion for R/Y component...");
@@ -425,6 +428,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             MeasureOfDegradation[] localMeasures;
@@ -461,6 +465,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             MeasureOfDegradation[] localMeasures;
@@ -497,6 +502,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             MeasureOfDegradation[] localMeasures;
@@ -545,7 +551,7 @@ namespace CALVITRO.FUZLib
                     ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 else if (settings.Type == Settings.eType.New_YUV)
                     ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, out R, out G, out B);
-                else throw new NotSupportedException();
+                else { image.Dispose(); throw new NotSupportedException(); }
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);
@@ -555,6 +561,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             isToCancel = Inform("Fusion for R/Y component...");
@@ -617,7 +624,7 @@ namespace CALVITRO.FUZLib
                     ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 else if (settings.Type == Settings.eType.New_YUV_NET)
                     ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, out R, out G, out B);
-                else throw new NotSupportedException();
+                else { image.Dispose(); throw new NotSupportedException(); }
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);
@@ -627,6 +634,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             isToCancel = Inform("Fusion for R/Y component...");
@@ -691,7 +699,7 @@ namespace CALVITRO.FUZLib
                     ImageToArrayProcessor.GetRGBArraysFromColorImage(image, out R, out G, out B);
                 else if (settings.Type == Settings.eType.YUV)
                     ImageToArrayProcessor.GetYCbCrArraysFromColorImage(image, out R, out G, out B);
-                else throw new NotSupportedException();
+                else { image.Dispose(); throw new NotSupportedException(); }
                 redSource.Add(R);
                 greenSource.Add(G);
                 blueSource.Add(B);
@@ -701,6 +709,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             isToCancel = Inform("Fusion for R/Y component...");
@@ -771,6 +780,7 @@ namespace CALVITRO.FUZLib
                     width = image.Width;
                     height = image.Height;
                 }
+                image.Dispose();
             }
 
             #region RGB

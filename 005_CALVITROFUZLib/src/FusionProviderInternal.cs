@@ -151,8 +151,11 @@ namespace CALVITRO.FUZLib
 
                     // The creator returns the reconstruction T^-1(T(image)) and fills
                     // iterationComponents with the components of T. A fresh array is expected on
-                    // each call, because the same reference is stored in the list below.
+                    // each call, because the same reference is stored in the list below. A creator
+                    // that was cancelled returns null.
                     iterationImageData = ImageCreator(oImageData, width, height, k, settings, ref iterationComponents); // T^-1 o T
+                    if (isToCancel)
+                        goto finish;
 
                     double diff = 0;
                     errorData = new double[iterationImageData.Length];
@@ -379,6 +382,8 @@ namespace CALVITRO.FUZLib
                     var oImageData = sources[imageIndex];
 
                     iterationImageData = ImageCreator(oImageData, width, height, k, settings, ref iterationComponents); // T^-1 o T
+                    if (isToCancel)
+                        goto finish;
 
                     double diff = 0;
                     errorData = new double[iterationImageData.Length];

@@ -154,6 +154,7 @@ namespace CALVITRO.FIC.Lib.Basic.ArrayOps
                     rbmp.SetPixel(x, y, GrayIntToColor(gray));
                 }
             }
+            bmp.Dispose();
             ret = rbmp;
             return ret;
         }

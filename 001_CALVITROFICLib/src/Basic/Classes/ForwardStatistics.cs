@@ -50,9 +50,8 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
         public ForwardStatistics(string description, DateTime startTime, DateTime finishTime, Image sourceImage, byte[] resultComponents)
             : base(description + " - forward calculation statistics", startTime, finishTime)
         {
-            // This counts one byte per pixel. ImageToComponents uses 3 bytes per pixel instead, so
-            // the ratios from the two are not comparable.
-            OriginLength = sourceImage.Width * sourceImage.Height;
+            // Counts 3 bytes per pixel, as ImageToComponents does.
+            OriginLength = sourceImage.Width * sourceImage.Height * 3;
             CompressedLength = resultComponents.Length;
         }
 

@@ -132,6 +132,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
 
             double avrgErr = 0;
             double avrgTrim = 0;
+            int trimmedCount = 0;
 
             double[] arrSrc = ImageToArrayProcessor.GetDoubleArrayFromColorImage(source);
             double[] arrTrgt = ImageToArrayProcessor.GetDoubleArrayFromColorImage(restored);
@@ -140,8 +141,9 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
             {
                 double actualError = Math.Abs(arrSrc[i] - arrTrgt[i]);
 
-                if ((i != 0) && (i != arrSrc.Length - 1))
+                if (!IsBorder(i, source.Width, source.Height))
                 {
+                    trimmedCount++;
                     MinErrorTrimmed = Math.Min(MinErrorTrimmed, actualError);
                     MaxErrorTrimmed = Math.Max(MaxErrorTrimmed, actualError);
                     avrgTrim += actualError;
@@ -154,42 +156,58 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
             }
 
             avrgErr /= arrSrc.Length;
-            avrgTrim /= arrSrc.Length - 2;
+            avrgTrim /= trimmedCount;
 
             AverageError = avrgErr;
             AverageErrorTrimmed = avrgTrim;
 
             //RMSE
-            CalculateRMSE(arrSrc, arrTrgt, out _RMSE, out _RMSETrimmed);
+            CalculateRMSE(arrSrc, arrTrgt, source.Width, source.Height, out _RMSE, out _RMSETrimmed);
 
             //PNSR
             CalculatePNSR(RMSE, RMSETrimmed, out _PNSR, out _PNSRTrimmed);
         }
 
 
-        private static void CalculateRMSE(double[] source, double[] target, out double rmse, out double rsmeTrimmed)
+        /// <summary>
+        /// Tells whether a value of the planar R, G, B array belongs to a pixel on the image's
+        /// outer row or column.
+        /// </summary>
+        private static bool IsBorder(int index, int width, int height)
+        {
+            int pixel = index % (width * height);
+            int x = pixel % width;
+            int y = pixel / width;
+            return x == 0 || y == 0 || x == width - 1 || y == height - 1;
+        }
+
+        private static void CalculateRMSE(double[] source, double[] target, int width, int height, out double rmse, out double rsmeTrimmed)
         {
             double error = 0;
             double trimError = 0;
+            int trimmedCount = 0;
             for (int i = 0; i < source.Length; i++)
             {
                 error += Math.Pow(source[i] - target[i], 2);
 
-                if (i > 0 && i < source.Length - 1)
+                if (!IsBorder(i, width, height))
+                {
+                    trimmedCount++;
                     trimError += Math.Pow(source[i] - target[i], 2);
+                }
             }
 
             error /= source.Length;
-            trimError /= source.Length - 2;
+            trimError /= trimmedCount;
 
             rmse = Math.Sqrt(error);
             rsmeTrimmed = Math.Sqrt(trimError);
         }
 
-        private static void CalculatePNSR(double[] source, double[] target, out double pnsr, out double pnsrTrimmed)
+        private static void CalculatePNSR(double[] source, double[] target, int width, int height, out double pnsr, out double pnsrTrimmed)
         {
             double rmse, rmseTrim;
-            CalculateRMSE(source, target, out rmse, out rmseTrim);
+            CalculateRMSE(source, target, width, height, out rmse, out rmseTrim);
             CalculatePNSR(rmse, rmseTrim, out pnsr, out pnsrTrimmed);
         }
 

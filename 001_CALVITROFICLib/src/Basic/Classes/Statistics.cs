@@ -41,9 +41,9 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
                 // ones such as RunTime. A property whose value is null throws at ToString.
                 pvalue = t.InvokeMember(p.Name, BindingFlags.GetProperty, null, this, null);
 
-                // Boxed float cannot be unboxed as double, so a float property makes this cast
-                // throw. Double values are printed with 7 decimals.
-                if ((pvalue is double) || (pvalue is float)) sb.AppendLine(p.Name + ": " + ((double)pvalue).ToString(STATNUMBER_FORMAT));
+                // A boxed float cannot be unboxed as double, so both are converted. They are
+                // printed with 7 decimals.
+                if ((pvalue is double) || (pvalue is float)) sb.AppendLine(p.Name + ": " + Convert.ToDouble(pvalue).ToString(STATNUMBER_FORMAT));
                 else sb.AppendLine(p.Name + ": " + pvalue.ToString());
             }
 
