@@ -100,6 +100,23 @@ namespace CALVITRO.Tests
             Assert.False(FusionProvider2.IsRunning);
         }
 
+        /// <summary>
+        /// Fuses a pair of 8x8 images while the handler answers InfoEvent.
+        /// </summary>
+        private static Image FuseWithHandler(Settings settings, FusionProvider2.InfoEventDelegate handler)
+        {
+            FusionProvider2.InfoEvent += handler;
+            try
+            {
+                MeasureOfDegradation[][] measures;
+                return FusionProvider2.DoFusion(TestImages.CreatePair(8, 8), settings, out measures);
+            }
+            finally
+            {
+                FusionProvider2.InfoEvent -= handler;
+            }
+        }
+
         [Theory]
         [InlineData(Settings.eType.RGB)]
         [InlineData(Settings.eType.Grayscale)]
@@ -110,19 +127,9 @@ namespace CALVITRO.Tests
             // Answers cancel from the 9th message on, as FUZClient does once Cancel is clicked;
             // for the grayscale types that message comes from inside the internal fusion.
             int messages = 0;
-            FusionProvider2.InfoEventDelegate cancel = delegate(string info, ref bool isToCancel) { isToCancel = ++messages >= 9; };
-            FusionProvider2.InfoEvent += cancel;
-            try
-            {
-                Settings settings = new Settings();
-                settings.Type = type;
-                MeasureOfDegradation[][] measures;
-                Assert.Null(FusionProvider2.DoFusion(TestImages.CreatePair(8, 8), settings, out measures));
-            }
-            finally
-            {
-                FusionProvider2.InfoEvent -= cancel;
-            }
+            Settings settings = new Settings();
+            settings.Type = type;
+            Assert.Null(FuseWithHandler(settings, delegate(string info, ref bool isToCancel) { isToCancel = ++messages >= 9; }));
         }
 
         [Fact]
@@ -130,20 +137,10 @@ namespace CALVITRO.Tests
         {
             // From the first message of the verbose log on, as FUZClient answers once Cancel is clicked.
             bool cancelled = false;
-            FusionProvider2.InfoEventDelegate cancel = delegate(string info, ref bool isToCancel) { isToCancel = cancelled = cancelled || info.Contains("(log into"); };
-            FusionProvider2.InfoEvent += cancel;
-            try
-            {
-                Settings settings = new Settings();
-                settings.Type = Settings.eType.New_Grayscale_NET;
-                settings.Verbose = true;
-                MeasureOfDegradation[][] measures;
-                Assert.Null(FusionProvider2.DoFusion(TestImages.CreatePair(8, 8), settings, out measures));
-            }
-            finally
-            {
-                FusionProvider2.InfoEvent -= cancel;
-            }
+            Settings settings = new Settings();
+            settings.Type = Settings.eType.New_Grayscale_NET;
+            settings.Verbose = true;
+            Assert.Null(FuseWithHandler(settings, delegate(string info, ref bool isToCancel) { isToCancel = cancelled = cancelled || info.Contains("(log into"); }));
         }
 
         [Fact]
