@@ -138,11 +138,7 @@ namespace CALVITRO.FIC.Lib
             if (toValue <= fromValue)
                 throw new ArgumentException("toValue must be greater than fromValue");
 
-            // Only the check above uses retSize. The buffer sized from it is replaced by the array
-            // the proxy returns.
-            int retSize = toValue - fromValue;
-            byte[] ret = new byte[retSize];
-            ret = FTransformByte.InverseFuzzyTransformation(componentsArray, pointsPerBase, fromValue, toValue);
+            byte[] ret = FTransformByte.InverseFuzzyTransformation(componentsArray, pointsPerBase, fromValue, toValue);
             return ret;
         }
 
@@ -160,8 +156,7 @@ namespace CALVITRO.FIC.Lib
         /// <returns></returns>
         public static byte[] InverseFuzzyTransformation2D(byte[] componentsArray, int resultImageArraySize, int rows, int columns, int pointsPerBase)
         {
-            byte[] ret = new byte[resultImageArraySize];
-            ret = FTransformByte.InverseFuzzyTransformation2DByPointsPerBase(componentsArray, resultImageArraySize, rows, columns, pointsPerBase);
+            byte[] ret = FTransformByte.InverseFuzzyTransformation2DByPointsPerBase(componentsArray, resultImageArraySize, rows, columns, pointsPerBase);
             return ret;
         }
 
@@ -177,17 +172,13 @@ namespace CALVITRO.FIC.Lib
         /// <returns></returns>
         public static byte[] InverseFuzzyTransformation2DByNumberOfComponents(byte[] componentsArray, int rows, int columns)
         {
-            // bufferSize and dRet are not used for the result. The double overload computes its
-            // own size and returns a new array.
-            int bufferSize = rows * columns;
             byte[] bRet;
-            double[] dRet = new double[bufferSize];
 
             double[] dblComponentData = new double[componentsArray.Length];
             for (int i = 0; i < componentsArray.Length; i++)
                 dblComponentData[i] = componentsArray[i];
 
-            dRet = DLLProvider.InverseFuzzyTransformation2DByNumberOfComponents(dblComponentData, rows, columns);
+            double[] dRet = DLLProvider.InverseFuzzyTransformation2DByNumberOfComponents(dblComponentData, rows, columns);
 
             bRet = new byte[dRet.Length];
             for (int i = 0; i < bRet.Length; i++)
@@ -232,8 +223,7 @@ namespace CALVITRO.FIC.Lib
         /// <returns></returns>
         public static int ImageFTFilter(byte[] dataArray, int rows, int cols, int pointsPerBase)
         {
-            int ret = 0;
-            ret = FTransformByte.ImageFTFilter(dataArray, rows, cols, pointsPerBase);
+            int ret = FTransformByte.ImageFTFilter(dataArray, rows, cols, pointsPerBase);
             return ret;
         }
 
@@ -245,8 +235,7 @@ namespace CALVITRO.FIC.Lib
         /// <returns></returns>
         public static int CountNumberOfComponents(int dataArraySize, int pointsPerBase)
         {
-            int ret = 0;
-            ret = FTransformByte.CountNumberOfComponents(dataArraySize, pointsPerBase);
+            int ret = FTransformByte.CountNumberOfComponents(dataArraySize, pointsPerBase);
             return ret;
         }
 
@@ -260,8 +249,7 @@ namespace CALVITRO.FIC.Lib
         /// <returns></returns>
         public static int CountNumberOfComponents2D(int rows, int cols, int pointsPerBase)
         {
-            int ret = 0;
-            ret = FTransformByte.CountNumberOfComponents2D(rows, cols, pointsPerBase);
+            int ret = FTransformByte.CountNumberOfComponents2D(rows, cols, pointsPerBase);
             return ret;
         }
 
@@ -269,7 +257,7 @@ namespace CALVITRO.FIC.Lib
         /// makes Dll files accessible for processing 
         /// 
         /// 1) url "../DLLSource/" (proof of interruption)
-        /// 2) SourceerPath of calling project
+        /// 2) StartupPath of calling project
         /// 3) loading something for test
         /// </summary>
         private static void MakeDLLAccessible()

@@ -70,7 +70,6 @@ namespace CALVITRO.FIC.Lib
             int width, int height)
         {
             Color pixelColor;
-            int fullSize = width * height;
             int val;
             int arrayIndex = 0;
             // A new Bitmap with the default pixel format. Every pixel is written once through
@@ -101,7 +100,6 @@ namespace CALVITRO.FIC.Lib
             int width, int height)
         {
             Color pixelColor;
-            int fullSize = width * height;
             byte val;
             int arrayIndex = 0;
             Bitmap resultingImage = new Bitmap(width, height);
@@ -191,7 +189,6 @@ namespace CALVITRO.FIC.Lib
             int width, int height)
         {
             Color pixelColor;
-            int byteArrayFullsize = width * height * 3;
             int arrayIndex = 0;
             int fullSize = width * height;
             int red, green, blue;
@@ -230,7 +227,6 @@ namespace CALVITRO.FIC.Lib
             int width, int height)
         {
             Color pixelColor;
-            int byteArrayFullsize = width * height * 3;
             int arrayIndex = 0;
             int fullSize = width * height;
             int red, green, blue;
@@ -382,9 +378,9 @@ namespace CALVITRO.FIC.Lib
                     b = pixelColor.B;
 
                     //from http://en.wikipedia.org/wiki/YCbCr
-                    Y[byteArrayIndex] = (byte)((0.299 * r + 0.587 * g + 0.114 * b));
-                    Cb[byteArrayIndex] = (byte)((-0.1687 * r - 0.3313 * g + 0.5 * b + 128));
-                    Cr[byteArrayIndex] = (byte)((0.5 * r - 0.4187 * g - 0.0813 * b + 128));
+                    Y[byteArrayIndex] = (byte)(0.299 * r + 0.587 * g + 0.114 * b);
+                    Cb[byteArrayIndex] = (byte)(-0.1687 * r - 0.3313 * g + 0.5 * b + 128);
+                    Cr[byteArrayIndex] = (byte)(0.5 * r - 0.4187 * g - 0.0813 * b + 128);
                     byteArrayIndex++;
                 }
             }

@@ -137,7 +137,6 @@ namespace CALVITRO.FIC.Lib.Basic.ArrayOps
         /// <returns></returns>
         public static Image ConvertImageToGrayScale(Image source)
         {
-            Image ret = null;
             Color clr;
             int gray;
             // GetPixel and SetPixel are called once per pixel. The result is a new bitmap with the
@@ -155,8 +154,7 @@ namespace CALVITRO.FIC.Lib.Basic.ArrayOps
                 }
             }
             bmp.Dispose();
-            ret = rbmp;
-            return ret;
+            return rbmp;
         }
     }
 }

@@ -40,7 +40,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
             {
                 // A zero OriginLength returns 0 rather than dividing by zero.
                 if (OriginLength == 0) return 0;
-                else return (double)CompressedLength / (double)OriginLength;
+                else return (double)CompressedLength / OriginLength;
             }
         }
 

@@ -90,7 +90,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
 
         protected void OnProgress(string info)
         {
-            OnProgress(info, 0);
+            OnProgress(info, eIntendLevel.None);
         }
 
         public string Version
@@ -203,8 +203,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
         /// <returns></returns>
         public virtual QualityStatistics GetQualityStatistic(Image sourceImage, Image restoredImage)
         {
-            QualityStatistics ret = null;
-            ret = new QualityStatistics(this.Name, sourceImage, restoredImage);
+            QualityStatistics ret = new QualityStatistics(this.Name, sourceImage, restoredImage);
 
             return ret;
         }
@@ -271,11 +270,10 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
         /// <param name="array"></param>
         protected void PushSettingsToArray(ref byte[] array)
         {
-            List<byte> dataList = new List<byte>();
             // The settings bytes are prefixed with their 2-byte length, and this block is
             // prepended at index 0. If both the size and the settings are pushed, the block pushed
             // last ends up first, so the pops must run in reverse order.
-            dataList = _Settings.Store();
+            List<byte> dataList = _Settings.Store();
             dataList.InsertRange(0, ArrConverter.IntTo2ByteList(dataList.Count).ToArray());
 
             ArrOperator.InsertToArray(dataList.ToArray(), ref array, 0);

@@ -181,7 +181,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
             return x == 0 || y == 0 || x == width - 1 || y == height - 1;
         }
 
-        private static void CalculateRMSE(double[] source, double[] target, int width, int height, out double rmse, out double rsmeTrimmed)
+        private static void CalculateRMSE(double[] source, double[] target, int width, int height, out double rmse, out double rmseTrimmed)
         {
             double error = 0;
             double trimError = 0;
@@ -201,7 +201,7 @@ namespace CALVITRO.FIC.Lib.Basic.Classes
             trimError /= trimmedCount;
 
             rmse = Math.Sqrt(error);
-            rsmeTrimmed = Math.Sqrt(trimError);
+            rmseTrimmed = Math.Sqrt(trimError);
         }
 
         private static void CalculatePNSR(double[] source, double[] target, int width, int height, out double pnsr, out double pnsrTrimmed)
