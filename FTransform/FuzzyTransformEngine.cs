@@ -8,8 +8,7 @@ namespace FTransform
     /// <summary>
     /// Represents a class containing methods for performing direct and inverse F-transform.
     /// </summary>
-    internal static class
-        FuzzyTransformEngine
+    internal static class FuzzyTransformEngine
     {
         #region Public static methods
 
@@ -39,7 +38,6 @@ namespace FTransform
             double intervalHalf;
             int[] intValues;
             double unfusedX;
-            int tmp;
 
             // The support width is twice the node spacing. For example, 9 samples and 5 components
             // give 2/4*8 = 4, so nodes fall at 0, 2, 4, 6, 8.
@@ -64,11 +62,10 @@ namespace FTransform
                 intValues = GetIntValuesInInterval(intervalStart, intervalEnd, 0, dataArrayLength - 1);
                 foreach (int val in intValues)
                 {
-                    tmp = val;
                     // Each sample receives the component scaled by that sample's membership in
                     // this triangle. Overlapping triangles add their shares into the same sample.
                     unfusedX = GetUnfusedValue(val, components[smplIndex], intervalStart, intervalLength);
-                    ret[tmp] += unfusedX;
+                    ret[val] += unfusedX;
                 }
             }
 
@@ -90,7 +87,6 @@ namespace FTransform
             double intervalLength, intervalHalf;
             int[] intValues;
             double gradedX, weightX;
-            int tmp;
 
             // One component is the plain mean of the data. This also keeps GetIntervalLength from
             // dividing by zero.
@@ -99,7 +95,6 @@ namespace FTransform
             intervalStart = 0;
             intervalEnd = 0;
 
-            ret = null;
             // Uses the same spacing as the inverse, so both directions agree on node positions for
             // the same length and component count.
             intervalLength = GetIntervalLength(data.Length, numberOfComponents);
@@ -123,10 +118,9 @@ namespace FTransform
                 intValues = GetIntValuesInInterval(intervalStart, intervalEnd, 0, data.Length - 1);
                 foreach (int val in intValues)
                 {
-                    tmp = val;
                     // The numerator collects membership*value and the denominator collects
                     // membership alone, giving a weighted mean over the support.
-                    UpdateRatioValue(val, data[tmp], intervalStart, intervalLength, out gradedX, out weightX);
+                    UpdateRatioValue(val, data[val], intervalStart, intervalLength, out gradedX, out weightX);
                     numenatorX += gradedX;
                     denominatorX += weightX;
                 }
@@ -443,9 +437,7 @@ namespace FTransform
         private static void UpdateRatioValue(double x, double y,
             double intervalLength, out double compValue, out double compWeight)
         {
-            double st = 0;
-
-            st = GetRatio(x, intervalLength);
+            double st = GetRatio(x, intervalLength);
             // compValue is membership times the sample and compWeight is the membership alone,
             // summed separately by the caller.
             compValue = st * y;
@@ -498,10 +490,9 @@ namespace FTransform
         private static int[] GetIntValuesInInterval(double intervalStart, double intervalEnd, int min, int max)
         {
             List<int> intValues = new List<int>();
-            int smplVal = 0;
             // The first whole number not below the start. The end is inclusive, so a start of -2
             // and an end of 2 give -2..2, then clipped to min..max.
-            smplVal = (int)(Math.Ceiling(intervalStart));
+            int smplVal = (int)Math.Ceiling(intervalStart);
             while (smplVal <= intervalEnd)
             {
                 // Out-of-range indices are skipped rather than clamped, so edge supports just
