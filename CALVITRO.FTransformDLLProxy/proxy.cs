@@ -72,8 +72,7 @@ namespace CALVITRO.FTransformDLLProxy
 		{
 			int result;
 			int arraySize = CountNumberOfComponents(dataArray.Length, pointsPerBase);
-			double[] componentsArray = null;
-			componentsArray = new double[arraySize];
+			double[] componentsArray = new double[arraySize];
 			
 			// Passing ref to element 0 hands the native code a pointer to the whole array; an
 			// empty dataArray or a component count of 0 throws IndexOutOfRangeException here
@@ -90,8 +89,7 @@ namespace CALVITRO.FTransformDLLProxy
 		{
 			int result = 0;
 			int componentsArraySize = CountNumberOfComponents2D(rows, columns, pointsPerBase);
-			double[] componentsArray = null;
-			componentsArray = new double[componentsArraySize];
+			double[] componentsArray = new double[componentsArraySize];
 
 			result = Proxy._directFTransform2D(
 				ref dataArray[0], 
@@ -115,7 +113,7 @@ namespace CALVITRO.FTransformDLLProxy
 		{
 			int result = 0;
 			// The component array holds a square grid, for example 4 per dimension gives 16 slots.
-			int componentsArraySize = (int)Math.Pow((double)numberOfComponentsPerDimension, 2);
+			int componentsArraySize = (int)Math.Pow(numberOfComponentsPerDimension, 2);
 			double[] componentsArray = null;
 				
 			if (numberOfComponentsPerDimension < 1)
@@ -179,8 +177,7 @@ namespace CALVITRO.FTransformDLLProxy
 		/// </summary>
 		public static double InverseFuzzyTransformation(double[] componentsArray, int pointsPerBase, int value)
 		{
-			double result = 0;
-			result = Proxy._inverseFTransform(
+			double result = Proxy._inverseFTransform(
 				ref componentsArray[0], 
 				componentsArray.Length,
 				pointsPerBase,
@@ -236,7 +233,6 @@ namespace CALVITRO.FTransformDLLProxy
 			}
 			else 
 			{
-				result = 0;
 				double componentArraySizeRoot = Math.Sqrt(componentsArray.Length);
 				// Only a perfect square length is accepted, for example 25 gives 5 components per
 				// dimension and 4 parts.
@@ -287,9 +283,7 @@ namespace CALVITRO.FTransformDLLProxy
 		/// </summary>
 		public static int CountNumberOfComponents(int dataArraySize, int pointsPerBase) 
 		{
-			int arraySize = 0;
-	
-			arraySize = Proxy._computeNumberOfComponents(dataArraySize, pointsPerBase);
+			int arraySize = Proxy._computeNumberOfComponents(dataArraySize, pointsPerBase);
 				
 			return arraySize;
 		}
@@ -403,7 +397,7 @@ namespace CALVITRO.FTransformDLLProxy
 		{
 			int result = 0;
 			int componentsArraySize = 
-				(int)Math.Pow((double)numberOfComponentsPerDimension, 2);
+				(int)Math.Pow(numberOfComponentsPerDimension, 2);
 			byte[] byteComponentsArray = null;
 			double[] componentsArray = null;
 			double[] doubleDataArray = ByteArrayToDoubleArray(dataArray);
@@ -578,9 +572,7 @@ namespace CALVITRO.FTransformDLLProxy
 
 		public static int CountNumberOfComponents(int dataArraySize, int pointsPerBase) 
 		{
-			int arraySize = 0;
-	
-			arraySize = Proxy._computeNumberOfComponents(dataArraySize, pointsPerBase);
+			int arraySize = Proxy._computeNumberOfComponents(dataArraySize, pointsPerBase);
 				
 			return arraySize;
 		}
