@@ -493,7 +493,7 @@ namespace CALVITRO.FUZLib
                 isToCancel = Inform("Loading image " + fileName);
                 if (isToCancel) return null;
                 Image image = Image.FromFile(fileName);
-					 double[] gray = ImageToArrayProcessor.GetDoubleArrayFromGrayscaledImage(image);
+                double[] gray = ImageToArrayProcessor.GetDoubleArrayFromGrayscaledImage(image);
 
                 source.Add(gray);
 

@@ -81,12 +81,11 @@ namespace CALVITRO.FUZLib
             double[] result = new double[sources[0].Length];
             measureOfDegradation = null;
 
-            double maxError = settings.MaxErrorValue;
             int k = 0;
             int maxKToUse = 0;
             int dataLength = 0;
             double[] iterationImageData = null;
-            var iterationComponentsList = null as List<double[]>[];
+            List<double[]>[] iterationComponentsList = null;
             double[] errorData = null;
             double[] iterationComponents = null;
             bool thresholdOk = false;
@@ -319,12 +318,11 @@ namespace CALVITRO.FUZLib
             double[] result = new double[sources[0].Length];
             measureOfDegradation = null;
 
-            double maxError = settings.MaxErrorValue;
             int k = 0;
             int maxKToUse = 0;
             int dataLength = 0;
             double[] iterationImageData = null;
-            var iterationComponentsList = null as List<double[]>[];
+            List<double[]>[] iterationComponentsList = null;
             double[] errorData = null;
             double[] iterationComponents = null;
             bool thresholdOk = true;
@@ -563,20 +561,18 @@ namespace CALVITRO.FUZLib
 
             for (int arrayIndex = 0; arrayIndex < length; arrayIndex++)
             {
-                double index = 0;
+                double largestValue = 0;
                 int winner = 0;
 
-                for (int chart = 0; chart < sourceSet.Length; chart++)
+                for (int sourceIndex = 0; sourceIndex < sourceSet.Length; sourceIndex++)
                 {
-                    if(index < sourceSet[chart][arrayIndex])
+                    if(largestValue < sourceSet[sourceIndex][arrayIndex])
                     {
-                        index = sourceSet[chart][arrayIndex];
-                        winner = chart;
+                        largestValue = sourceSet[sourceIndex][arrayIndex];
+                        winner = sourceIndex;
                     }
                 }
                 result[arrayIndex] = winner;
-                index = 0;
-                winner = 0;
             }
 
             return result;
@@ -911,8 +907,7 @@ namespace CALVITRO.FUZLib
         /// </summary>
         private static double[] CreateInverseViaObdetixLower2D(double[] components, int componentCountPerAxix, int height, int width)
         {
-            double[] result = null;
-            result = LTransform.PureTransformationProvider.InverseLower2D(components, componentCountPerAxix, height, width); // T^-1
+            double[] result = LTransform.PureTransformationProvider.InverseLower2D(components, componentCountPerAxix, height, width); // T^-1
             return result;
         }
 
@@ -930,8 +925,7 @@ namespace CALVITRO.FUZLib
         /// </summary>
         private static double[] CreateInverseViaObdetixLower(double[] components, int componentCountPerAxix, int height, int width)
         {
-            double[] result = null;
-            result = LTransform.PureTransformationProvider.InverseLower(components, height, width); // T^-1
+            double[] result = LTransform.PureTransformationProvider.InverseLower(components, height, width); // T^-1
             return result;
         }
 
@@ -948,8 +942,7 @@ namespace CALVITRO.FUZLib
 
         private static double[] CreateInverseViaObdetixUpper(double[] components, int componentCountPerAxix, int height, int width)
         {
-            double[] result = null;
-            result = LTransform.PureTransformationProvider.InverseUpper(components, height, width); // T^-1
+            double[] result = LTransform.PureTransformationProvider.InverseUpper(components, height, width); // T^-1
             return result;
         }
         
@@ -966,11 +959,6 @@ namespace CALVITRO.FUZLib
 
         static bool isToCancel = false;
         static bool isRunning = false;
-
-
-
-
-
 
         private const string LOG_FILENAME = @"D:\ftlog.txt";
         private const int MAX_COUNT = 30;

@@ -18,12 +18,10 @@ namespace CALVITRO.FUZLib
         /// <returns>Image.</returns>
         public static Image LoadImage(String path)
         {
-            Image img = null;
-
             // Image.FromFile keeps the file locked until the returned image is disposed. It throws
             // FileNotFoundException for a missing path and OutOfMemoryException for an unsupported
             // format.
-            img = Image.FromFile(path);
+            Image img = Image.FromFile(path);
 
             return img;
         }
@@ -36,11 +34,9 @@ namespace CALVITRO.FUZLib
         /// <returns>Bitmap.</returns>
         public static Bitmap CreateBitmapFromImage(Image image)
         {
-            Bitmap bmp = null;
-
             // new Bitmap(image) draws the source into a new bitmap, so the source image can be
             // disposed afterwards without affecting the result.
-            bmp = new Bitmap(image);
+            Bitmap bmp = new Bitmap(image);
 
             return bmp;
         }
@@ -52,11 +48,9 @@ namespace CALVITRO.FUZLib
         /// <returns>Array of type double.</returns>
         public static double[] CreateDataArrayFromImage(Image image)
         {
-            double[] data = null;
-
             // The conversion is named for grayscale input, so a colour image should go through
             // CreateRGBDataArraysFromImage instead.
-            data = CALVITRO.FIC.Lib.ImageToArrayProcessor.GetDoubleArrayFromGrayscaledImage(image);
+            double[] data = CALVITRO.FIC.Lib.ImageToArrayProcessor.GetDoubleArrayFromGrayscaledImage(image);
 
             return data;
         }
@@ -86,11 +80,9 @@ namespace CALVITRO.FUZLib
         /// <returns>Image.</returns>
         public static Image CreateImageFromByteArray(double[] dataArray, int width, int height)
         {
-            Image img = null;
-
             // The width and height passed here must describe the layout of dataArray, since only
             // the library call interprets them.
-            img = CALVITRO.FIC.Lib.ImageToArrayProcessor.GetImageFromDoubleArrayGrayscaledImage(dataArray,width,height);
+            Image img = CALVITRO.FIC.Lib.ImageToArrayProcessor.GetImageFromDoubleArrayGrayscaledImage(dataArray,width,height);
 
             return img;
         }
@@ -106,9 +98,7 @@ namespace CALVITRO.FUZLib
        /// <returns>An image.</returns>
         public static Image CreateImageFromRGBArray(double[] R, double[] G, double[] B, int width, int height)
         {
-            Image img = null;
-
-            img = CALVITRO.FIC.Lib.ImageToArrayProcessor.GetImageFromRGBArrays(R, G, B, width, height);
+            Image img = CALVITRO.FIC.Lib.ImageToArrayProcessor.GetImageFromRGBArrays(R, G, B, width, height);
 
             return img;
         }

@@ -31,7 +31,7 @@ namespace CALVITRO.FUZLib
             {
                 // This is double division, so a ComponentCount of 0 gives NaN or infinity rather
                 // than throwing.
-                return Total / (Double)ComponentCount;
+                return Total / ComponentCount;
             }
         }
 
