@@ -93,7 +93,7 @@ namespace CALVITRO.FUZClient
                         // ends the search with that exception instead of the not-found one below.
                         Assembly rAsmb = Assembly.Load(asmb);
                    
-                        t = rAsmb.GetType(value);;
+                        t = rAsmb.GetType(value);
                         if (t != null) { break; }
                      }               
                 }
@@ -103,9 +103,8 @@ namespace CALVITRO.FUZClient
                 if (t == null) 
                 { throw new Exception("No such type name " + value + " found in calling, " +
                     "executing or refferenced assembly/ies."); }
-                {
-                    this.EnumType = t;
-                }
+
+                this.EnumType = t;
                 
             }
         }

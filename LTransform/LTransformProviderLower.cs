@@ -187,8 +187,6 @@ namespace LTransform
             min = Math.Max(min, 0);
             max = Math.Min(max, values.Length - 1);
 
-            var range = max - min + 1;
-
             var ret = 0d;
 
             for (int i = min, j = 0; i <= max; i++, j++)
@@ -217,7 +215,7 @@ namespace LTransform
         protected virtual double CalculateForwardItem(double ak, double fp, double previousResult)
         {
             var newItem = this.CalculateForwardItem(ak, fp);
-            var ret = _sup(previousResult, newItem); ;
+            var ret = _sup(previousResult, newItem);
             return ret;
         }
 
